@@ -48,8 +48,7 @@ namespace plugins
             homologacao = "https://iss.MUNICIPIO.UF.gov.br:4431/Homologacao/Services/Nfse204.asmx";
         }
         /// <summary>
-        /// Accepts the server certificate only when there are no SSL policy errors at all. This
-        /// method is not registered anywhere in the code shown.
+        /// Accepts the server certificate only when there are no SSL policy errors at all.
         /// </summary>
         private static bool ValidaCertificado(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
@@ -115,6 +114,7 @@ namespace plugins
             {
                 ServicePointManager.Expect100Continue = false;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             }
 
             var resp = service.ConsultarLoteRps(input);
@@ -224,6 +224,7 @@ namespace plugins
             {
                 ServicePointManager.Expect100Continue = false;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             }
 
             var input = new input();
