@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Security;
+using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
@@ -141,21 +142,36 @@ namespace plugins
 
                 if (pList.Count > 0)
                 {
-                    // Competencia is looked up without the "*" namespace argument, unlike the
-                    // other lists, and must match the "yyyy-MM-dd" format exactly. FormatDateTime
-                    // then adds a "T00:00:00" time part, so "2025-01-31" becomes
-                    // "2025-01-31T00:00:00".
-                    String Competencia = FormatDateTime(Comp[0].InnerText, "yyyy-MM-dd");
+                    resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>" + Situacao[0].InnerText + "</Situacao><ListaNfse>";
 
-                    // The RPS number is read by position among every "Numero" element in the
-                    // response, whatever its parent: the third one if there are more than two,
-                    // otherwise the second. The same flat lists supply the first Serie, Tipo,
-                    // DataEmissao and CodigoVerificacao. If the response puts these elements in a
-                    // different order, the wrong values are copied.
-                    resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>" + Situacao[0].InnerText + "</Situacao><ListaNfse><CompNfse>" +
-                        "<Nfse><InfNfse><Numero>" + Ns[0].InnerText + "</Numero><CodigoVerificacao>" + CodigoVerificacao[0].InnerText + "</CodigoVerificacao><DataEmissao>" + DataEmissao[0].InnerText + "</DataEmissao>" +
-                        "<DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + (Ns.Count > 2 ? Ns[2].InnerText : Ns[1].InnerText) + "</Numero><Serie>" + Serie[0].InnerText + "</Serie><Tipo>" + xTipo[0].InnerText +
-                        "</Tipo></IdentificacaoRps><DataEmissao>" + DataEmissao[0].InnerText + "</DataEmissao><Status>1</Status></Rps><Competencia>" + Competencia + "</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>";
+                    // Every CompNfse of the lot goes into the reply, each read from its own lists.
+                    foreach (XmlElement nfse in pList)
+                    {
+                        Ns = nfse.GetElementsByTagName("Numero", "*");
+                        Serie = nfse.GetElementsByTagName("Serie", "*");
+                        xTipo = nfse.GetElementsByTagName("Tipo", "*");
+                        DataEmissao = nfse.GetElementsByTagName("DataEmissao", "*");
+                        CodigoVerificacao = nfse.GetElementsByTagName("CodigoVerificacao", "*");
+                        Comp = nfse.GetElementsByTagName("Competencia");
+
+                        // Competencia is looked up without the "*" namespace argument, unlike the
+                        // other lists, and must match the "yyyy-MM-dd" format exactly. FormatDateTime
+                        // then adds a "T00:00:00" time part, so "2025-01-31" becomes
+                        // "2025-01-31T00:00:00".
+                        String Competencia = FormatDateTime(Comp[0].InnerText, "yyyy-MM-dd");
+
+                        // The RPS number is read by position among every "Numero" element in the
+                        // CompNfse, whatever its parent: the third one if there are more than two,
+                        // otherwise the second. The same flat lists supply the first Serie, Tipo,
+                        // DataEmissao and CodigoVerificacao. If the CompNfse puts these elements in a
+                        // different order, the wrong values are copied.
+                        resposta += "<CompNfse>" +
+                            "<Nfse><InfNfse><Numero>" + Ns[0].InnerText + "</Numero><CodigoVerificacao>" + CodigoVerificacao[0].InnerText + "</CodigoVerificacao><DataEmissao>" + DataEmissao[0].InnerText + "</DataEmissao>" +
+                            "<DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + (Ns.Count > 2 ? Ns[2].InnerText : Ns[1].InnerText) + "</Numero><Serie>" + Serie[0].InnerText + "</Serie><Tipo>" + xTipo[0].InnerText +
+                            "</Tipo></IdentificacaoRps><DataEmissao>" + DataEmissao[0].InnerText + "</DataEmissao><Status>1</Status></Rps><Competencia>" + Competencia + "</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse>";
+                    }
+
+                    resposta += "</ListaNfse></ConsultarLoteRpsResposta>";
                 }
                 else
                 {
@@ -167,7 +183,7 @@ namespace plugins
 
                     for (int i = 0; i < Codigo.Count; i++)
                     {
-                        resposta += "<MensagemRetorno><Codigo>" + Codigo[i].InnerText + "</Codigo><Mensagem>" + Mensagem[i].InnerText + "</Mensagem></MensagemRetorno>";
+                        resposta += "<MensagemRetorno><Codigo>" + Codigo[i].InnerText + "</Codigo><Mensagem>" + SecurityElement.Escape(Mensagem[i].InnerText) + "</Mensagem></MensagemRetorno>";
                     }
 
                     resposta += "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
@@ -281,8 +297,8 @@ namespace plugins
                     // used instead.
                     resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno>" +
                                "<Codigo>" + Codigo[0].InnerText + "</Codigo>" +
-                        "<Mensagem>" + Mensagem[0].InnerText + "</Mensagem>" +
-                        "<Correcao>" + Correcao[0].InnerText + "</Correcao>" +
+                        "<Mensagem>" + SecurityElement.Escape(Mensagem[0].InnerText) + "</Mensagem>" +
+                        "<Correcao>" + SecurityElement.Escape(Correcao[0].InnerText) + "</Correcao>" +
                         "</MensagemRetorno></ListaMensagemRetorno></ConsultarNfseRpsResposta>";
                 }
             }
@@ -599,11 +615,10 @@ namespace plugins
 
                                 listaDoc.tpReeRepRes = reeRe;
                                 listaDoc.xTpReeRepRes = doc.xTpReeRepRes;
-                                // The amount is written with ToString() in the current culture, so
-                                // the decimal separator depends on the machine's settings. The
-                                // gDif percentages below, by contrast, have any comma turned into
-                                // a dot.
-                                listaDoc.vlrReeRepRes = doc.vlrReeRepRes.ToString();
+                                // The amount is written in the invariant culture, with a dot, as
+                                // the XML decimal field needs; the gDif percentages below have any
+                                // comma turned into a dot.
+                                listaDoc.vlrReeRepRes = doc.vlrReeRepRes.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                                 docs.Add(listaDoc);
                             }

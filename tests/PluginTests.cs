@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -65,12 +66,15 @@ public class PluginTests
     }
 
     [Fact]
-    public void ConsultarLoteRps_devolve_a_primeira_NFSe_do_lote()
+    public void ConsultarLoteRps_devolve_as_NFSe_do_lote()
     {
         string resposta = ConsultaLote("202500000001");
         Assert.StartsWith("<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>4</Situacao><ListaNfse><CompNfse><Nfse><InfNfse><Numero>101</Numero><CodigoVerificacao>A1B2C3D4</CodigoVerificacao>", resposta);
         Assert.Contains("<IdentificacaoRps><Numero>1</Numero><Serie>A</Serie><Tipo>1</Tipo></IdentificacaoRps>", resposta);
         Assert.Contains("<Competencia>2025-01-15T00:00:00</Competencia>", resposta);
+        Assert.Contains("</CompNfse><CompNfse><Nfse><InfNfse><Numero>102</Numero><CodigoVerificacao>E5F6G7H8</CodigoVerificacao>", resposta);
+        Assert.Contains("<IdentificacaoRps><Numero>2</Numero><Serie>A</Serie><Tipo>1</Tipo></IdentificacaoRps>", resposta);
+        Assert.EndsWith("<Competencia>2025-01-14T00:00:00</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>", resposta);
     }
 
     [Fact]
@@ -106,6 +110,17 @@ public class PluginTests
         Assert.Equal("14999990000|maria@example.com|contato@example.com", Junta(xml.SelectNodes("//n:Contato/*", ns)));
         Assert.Equal("Pedido 1001|Pedido 1002", Junta(xml.SelectNodes("//n:InformacoesComplementares", ns)));
         Assert.Equal("2025-01-15", xml.SelectSingleNode("//n:Competencia", ns).InnerText);
+
+        CultureInfo cultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+        try
+        {
+            Assert.Equal("150.50", IBSCBS(ConverteLote(), 0).valores.gReeRepRes[0].vlrReeRepRes);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = cultura;
+        }
     }
 
     [Fact]
