@@ -19,11 +19,6 @@ namespace plugins
 
     public class plugin_talnedex_rtc : IPluginSolucao
     {
-        /// <summary>
-        /// protocolo is not read or written by any code in this class.
-        /// </summary>
-        private string protocolo;
-
         private const string VERSAONOVA = "1";
         private const string VERSAO = "v1 12/01/2025";
         /// <summary>
@@ -700,7 +695,7 @@ namespace plugins
                 Servico.CodigoMunicipio = origServico.CodigoMunicipio;
                 Servico.CodigoPais = origServico.CodigoPais;
                 // Dots are removed and the code is padded to 9 digits with leading zeros, so
-                // "1.0101.01" becomes "101010100"... more precisely "1010101" becomes "001010101".
+                // "1.0101.01" becomes "001010101".
                 // A null CodigoNbs throws here.
                 Servico.CodigoNbs = origServico.CodigoNbs.Replace(".", "").PadLeft(9, '0');
                                 
