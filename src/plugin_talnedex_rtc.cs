@@ -68,9 +68,9 @@ namespace plugins
             // so a request that fails the schema check never reaches the service.
             Stream str = new MemoryStream(512000);
 
-            XmlSerializer xd = new XmlSerializer(typeof(nfse_talnedex_rtc.ConsultarLoteRpsEnvio));
+            XmlSerializer serializador = new XmlSerializer(typeof(nfse_talnedex_rtc.ConsultarLoteRpsEnvio));
 
-            xd.Serialize(str, dest);
+            serializador.Serialize(str, dest);
 
             str.Seek(0, SeekOrigin.Begin);
 
@@ -82,9 +82,9 @@ namespace plugins
 
             Log.WriteLine("ENVIO convertido\r\n" + xml);
 
-            XmlDocument xmlSoapEnvelope = Funcoes.FunGenericas.CriaXmlDocument(xml);
+            XmlDocument xmlEnvio = Funcoes.FunGenericas.CriaXmlDocument(xml);
 
-            ValidadorXml.ValidaXML(NAMESPACE, "nfse_talnedex_rtc.xsd", xmlSoapEnvelope);
+            ValidadorXml.ValidaXML(NAMESPACE, "nfse_talnedex_rtc.xsd", xmlEnvio);
 
             var service = new NfseWSService();
 
@@ -115,14 +115,14 @@ namespace plugins
 
             var resp = service.ConsultarLoteRps(input);
 
-            string o = resp.outputXML;
+            string retorno = resp.outputXML;
 
-            Log.WriteLine("RESPOSTA\r\n" + o);
+            Log.WriteLine("RESPOSTA\r\n" + retorno);
             try
             {
                 XmlDocument xml_orig = new XmlDocument();
 
-                xml_orig.LoadXml(o);
+                xml_orig.LoadXml(retorno);
 
                 XmlNodeList pList = xml_orig.GetElementsByTagName("CompNfse", "*");
                 XmlNodeList Ns = xml_orig.GetElementsByTagName("Numero", "*");
@@ -204,9 +204,9 @@ namespace plugins
 
             Stream str = new MemoryStream(512000);
 
-            XmlSerializer xd = new XmlSerializer(typeof(nfse_talnedex_rtc.ConsultarNfseRpsEnvio));
+            XmlSerializer serializador = new XmlSerializer(typeof(nfse_talnedex_rtc.ConsultarNfseRpsEnvio));
 
-            xd.Serialize(str, dest);
+            serializador.Serialize(str, dest);
 
             str.Seek(0, SeekOrigin.Begin);
 
@@ -218,9 +218,9 @@ namespace plugins
 
             Log.WriteLine("ENVIO convertido\r\n" + xml);
 
-            XmlDocument xmlSoapEnvelope = Funcoes.FunGenericas.CriaXmlDocument(xml);
+            XmlDocument xmlEnvio = Funcoes.FunGenericas.CriaXmlDocument(xml);
 
-            ValidadorXml.ValidaXML(NAMESPACE, "nfse_talnedex_rtc.xsd", xmlSoapEnvelope);
+            ValidadorXml.ValidaXML(NAMESPACE, "nfse_talnedex_rtc.xsd", xmlEnvio);
 
             var service = new NfseWSService();
 
@@ -244,14 +244,14 @@ namespace plugins
 
             var resp = service.ConsultarNfsePorRps(input);
 
-            string o = resp.outputXML;
+            string retorno = resp.outputXML;
 
-            Log.WriteLine("RESPOSTA\r\n" + o);
+            Log.WriteLine("RESPOSTA\r\n" + retorno);
 
             // The response is loaded outside the try block, so malformed XML throws to the caller
             // instead of producing the E99 reply.
             var xdoc = new XmlDocument();
-            xdoc.LoadXml(o);
+            xdoc.LoadXml(retorno);
             try
             {
                 // NumeroNFSe and Numero are the same list of every "Numero" element. Index 0 is
