@@ -125,12 +125,6 @@ namespace plugins
                 xml_orig.LoadXml(retorno);
 
                 XmlNodeList pList = xml_orig.GetElementsByTagName("CompNfse", "*");
-                XmlNodeList Ns = xml_orig.GetElementsByTagName("Numero", "*");
-                XmlNodeList Serie = xml_orig.GetElementsByTagName("Serie", "*");
-                XmlNodeList xTipo = xml_orig.GetElementsByTagName("Tipo", "*");
-                XmlNodeList DataEmissao = xml_orig.GetElementsByTagName("DataEmissao", "*");
-                XmlNodeList CodigoVerificacao = xml_orig.GetElementsByTagName("CodigoVerificacao", "*");
-                XmlNodeList Comp = xml_orig.GetElementsByTagName("Competencia");
                 XmlNodeList Codigo = xml_orig.GetElementsByTagName("Codigo", "*");
                 XmlNodeList Mensagem = xml_orig.GetElementsByTagName("Mensagem", "*");
                 XmlNodeList Situacao = xml_orig.GetElementsByTagName("Situacao", "*");
@@ -142,12 +136,12 @@ namespace plugins
                     // Every CompNfse of the lot goes into the reply, each read from its own lists.
                     foreach (XmlElement nfse in pList)
                     {
-                        Ns = nfse.GetElementsByTagName("Numero", "*");
-                        Serie = nfse.GetElementsByTagName("Serie", "*");
-                        xTipo = nfse.GetElementsByTagName("Tipo", "*");
-                        DataEmissao = nfse.GetElementsByTagName("DataEmissao", "*");
-                        CodigoVerificacao = nfse.GetElementsByTagName("CodigoVerificacao", "*");
-                        Comp = nfse.GetElementsByTagName("Competencia");
+                        XmlNodeList Ns = nfse.GetElementsByTagName("Numero", "*");
+                        XmlNodeList Serie = nfse.GetElementsByTagName("Serie", "*");
+                        XmlNodeList xTipo = nfse.GetElementsByTagName("Tipo", "*");
+                        XmlNodeList DataEmissao = nfse.GetElementsByTagName("DataEmissao", "*");
+                        XmlNodeList CodigoVerificacao = nfse.GetElementsByTagName("CodigoVerificacao", "*");
+                        XmlNodeList Comp = nfse.GetElementsByTagName("Competencia");
 
                         // Competencia is looked up without the "*" namespace argument, unlike the
                         // other lists, and must match the "yyyy-MM-dd" format exactly. FormatDateTime
